@@ -35,7 +35,8 @@ namespace SNMPV3
             {
                 Pdu pdu = new Pdu();
                 Oid oidMessageboardMode = new Oid(OID);
-                OctetString myMode = new OctetString(MyValue);
+                int x;
+                AsnType myMode = int.TryParse(MyValue, out x) ? new Integer32(MyValue) : new OctetString(MyValue);
                 pdu.VbList.Add(oidMessageboardMode, myMode);
                 pdu.Type = PduType.Set;
                 SimpleSnmp snmp = new SimpleSnmp(IP, community);
@@ -59,11 +60,13 @@ namespace SNMPV3
 
         public bool V3Write(string MyValue, string IP, string User, string Password, string oid)
         {
+            UdpTarget target = null;
+            bool success = false;
             try
             {
 
                 IpAddress ipaddress = new IpAddress(IP);
-                UdpTarget target = new UdpTarget((System.Net.IPAddress)ipaddress);
+                target = new UdpTarget((System.Net.IPAddress)ipaddress);
                 SecureAgentParameters param = new SecureAgentParameters();
 
                 if (!target.Discovery(param)) { System.Diagnostics.Debug.Write("Discovery failed. Unable to continue..."); target.Close(); return false; }
@@ -96,7 +99,7 @@ namespace SNMPV3
                 }
                 catch (Exception ex)
                 {
-                    System.Diagnostics.Debug.Write("Error: {0}", ex.Message);
+                    System.Diagnostics.Debug.Write("Error: " + ex.Message);
                     responsePacket = null;
                 }
 
@@ -119,6 +122,7 @@ namespace SNMPV3
                         // if not REPORT validate what we've received.
                         if (responsePacket.ScopedPdu.ErrorStatus == 0)
                         {
+                            success = true;
                             foreach (Vb v in responsePacket.ScopedPdu.VbList)
                             {
                                 System.Diagnostics.Debug.Write("\r\n" + v.Oid.ToString() + "\r\n" +
@@ -142,12 +146,13 @@ namespace SNMPV3
                 // clean up
                 // close SNMP request object
                 target.Close();
-                return false;
+                return success;
 
             }
             catch (Exception ex)
             {
                 System.Diagnostics.Debug.Print(ex.Message);
+                if (target != null) target.Close();
 
                 return false;
 
@@ -156,11 +161,12 @@ namespace SNMPV3
 
         public string V3Read(string IP, string User, string Password, string oid)
         {
+            UdpTarget target = null;
             try
             {
                 string result = "";
                 IpAddress ipaddress = new IpAddress(IP);
-                UdpTarget target = new UdpTarget((System.Net.IPAddress)ipaddress);
+                target = new UdpTarget((System.Net.IPAddress)ipaddress);
                 SecureAgentParameters param = new SecureAgentParameters();
 
                 if (!target.Discovery(param)) { System.Diagnostics.Debug.Write("Discovery failed. Unable to continue..."); target.Close(); return "error"; }
@@ -178,7 +184,7 @@ namespace SNMPV3
                 }
                 catch (Exception ex)
                 {
-                    System.Diagnostics.Debug.Write("Error: {0}", ex.Message);
+                    System.Diagnostics.Debug.Write("Error: " + ex.Message);
                     responsePacket = null;
                 }
 
@@ -234,6 +240,7 @@ namespace SNMPV3
             catch (Exception ex)
             {
                 System.Diagnostics.Debug.Print(ex.Message);
+                if (target != null) target.Close();
                 return ("error");
             }
         }

@@ -61,6 +61,13 @@ namespace SNMPV3.Tests
         }
 
         [Fact]
+        public void V1WritesWholeNumberAsInteger()
+        {
+            foreach (string value in new[] { "2", "1" })
+                Assert.Equal(value, Run("-host", "localhost", "-v1", "-oid", "messageboardmode", "-value", value));
+        }
+
+        [Fact]
         public void V1ReadsTable()
         {
             Assert.Equal("8,1101", Run("-host", "localhost", "-v1", "-oid", "alertcodes"));
