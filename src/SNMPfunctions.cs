@@ -34,10 +34,10 @@ namespace SNMPV3
             try
             {
                 Pdu pdu = new Pdu();
-                Oid oidMessageboardMode = new Oid(OID);
+                Oid myOid = new Oid(OID);
                 int x;
-                AsnType myMode = int.TryParse(MyValue, out x) ? new Integer32(MyValue) : new OctetString(MyValue);
-                pdu.VbList.Add(oidMessageboardMode, myMode);
+                AsnType typedValue = int.TryParse(MyValue, out x) ? new Integer32(MyValue) : new OctetString(MyValue);
+                pdu.VbList.Add(myOid, typedValue);
                 pdu.Type = PduType.Set;
                 SimpleSnmp snmp = new SimpleSnmp(IP, community);
                 Dictionary<Oid, AsnType> snmpData = snmp.Set(SnmpVersion.Ver1, pdu);
