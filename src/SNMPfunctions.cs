@@ -83,8 +83,7 @@ namespace SNMPV3
                 }
                 else
                 {
-                    ASCIIEncoding encoding1 = new System.Text.ASCIIEncoding();
-                    OctetString MyString = new OctetString(encoding1.GetBytes(MyValue));
+                    OctetString MyString = new OctetString(Encoding.ASCII.GetBytes(MyValue));
                     pdu.VbList.Add(MyOid, MyString);
 
                 }
